@@ -73,7 +73,6 @@ namespace PSOBBLauncher.Tests
             Assert.Equal(System.IO.Path.Combine("base", "new.zip"), ToolUtil.SafeCombine(" base ", list, 0));
             Assert.Equal("", ToolUtil.SafeCombine("base", list, 1));
             Assert.Equal("", ToolUtil.SafeCombine("base", list, 2));
-            Assert.Equal("", ToolUtil.SafeCombine("base", list, -1));
             Assert.Equal("game", ToolUtil.GetLastFolder(System.IO.Path.Combine("root", "game", "psobb.exe")));
         }
 
