@@ -15,11 +15,12 @@ namespace PSOBBLauncher.Tests
 {
     static class Shared
     {
-        public const string Key = @"HKEY_CURRENT_USER\Software\SonicTeam\PSOBB";
+        public const string SubKey = @"Software\SonicTeam\PSOBB";
+        public const string Key = @"HKEY_CURRENT_USER\" + SubKey;
 
         public static void ClearKey()
         {
-            Registry.CurrentUser.DeleteSubKeyTree(@"Software\SonicTeam\PSOBB", false);
+            Registry.CurrentUser.DeleteSubKeyTree(SubKey, false);
         }
 
         public static string LogText()

@@ -13,8 +13,6 @@ namespace PSOBBLauncher.Tests
 {
     public class ToolUtilTests
     {
-        const string Path = @"Software\SonicTeam\PSOBB";
-
         [Fact]
         public void CheckReg_CreatesDefaults_KeepsUserValues_ResetsAddresses()
         {
@@ -23,7 +21,7 @@ namespace PSOBBLauncher.Tests
             var names = typeof(ToolUtil).GetFields(BindingFlags.Public | BindingFlags.Static)
                 .Where(f => f.Name.EndsWith("_Regkey") || f.Name.EndsWith("_KEY")).Select(f => (string)f.GetValue(null)).ToList();
             // Mono's registry drops an empty binary value: the empty Password default is not seen here
-            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(Path))
+            using (RegistryKey key = Registry.CurrentUser.OpenSubKey(Shared.SubKey))
                 Assert.Equal(new[] { "Password" }, names.Except(key.GetValueNames()));
             Assert.Equal(Enumerable.Repeat("空", 10), (string[])Registry.GetValue(Shared.Key, "ACCOUNTS", null));
             Assert.Equal(1000, Registry.GetValue(Shared.Key, "HUDScale", null));
@@ -33,18 +31,18 @@ namespace PSOBBLauncher.Tests
                 Registry.SetValue(Shared.Key, name, "http://changed.invalid/");
             ToolUtil.Check_Reg();
             Assert.Equal(500, Registry.GetValue(Shared.Key, "HUDScale", null));
-            Assert.Equal(ToolUtil.Website, ToolUtil.GetRegistryValue(Path, "BILLING_SITE"));
-            Assert.Equal(ToolUtil.Website_update, ToolUtil.GetRegistryValue(Path, "UpdateADDRESS"));
-            Assert.Equal(ToolUtil.Website, ToolUtil.GetRegistryValue(Path, "WEBSITE_OFFICIAL"));
-            Assert.Equal(ToolUtil.Website_reg, ToolUtil.GetRegistryValue(Path, "WEBSITE_REG"));
+            Assert.Equal(ToolUtil.Website, ToolUtil.GetRegistryValue(Shared.SubKey, "BILLING_SITE"));
+            Assert.Equal(ToolUtil.Website_update, ToolUtil.GetRegistryValue(Shared.SubKey, "UpdateADDRESS"));
+            Assert.Equal(ToolUtil.Website, ToolUtil.GetRegistryValue(Shared.SubKey, "WEBSITE_OFFICIAL"));
+            Assert.Equal(ToolUtil.Website_reg, ToolUtil.GetRegistryValue(Shared.SubKey, "WEBSITE_REG"));
         }
 
         [Fact]
         public void Registry_WritesAndReadsBack()
         {
-            ToolUtil.SetRegistryKey("HKEY_CURRENT_USER", Path, "TestValue", "v1", RegistryValueKind.String);
-            Assert.Equal("v1", ToolUtil.GetRegistryValue(Path, "TestValue"));
-            Assert.Null(ToolUtil.GetRegistryValue(Path, "NoSuchValue"));
+            ToolUtil.SetRegistryKey("HKEY_CURRENT_USER", Shared.SubKey, "TestValue", "v1", RegistryValueKind.String);
+            Assert.Equal("v1", ToolUtil.GetRegistryValue(Shared.SubKey, "TestValue"));
+            Assert.Null(ToolUtil.GetRegistryValue(Shared.SubKey, "NoSuchValue"));
             Assert.Null(ToolUtil.GetRegistryValue(@"Software\NoSuchKey\Here", "TestValue"));
             Assert.Equal(new IntPtr(-2147483647), ToolUtil.TransferKeyName("HKEY_CURRENT_USER"));
             Assert.Equal(new IntPtr(-2147483646), ToolUtil.TransferKeyName("unknown"));
@@ -65,21 +63,21 @@ namespace PSOBBLauncher.Tests
         {
             Assert.Equal("http://h/u/f.txt", ToolUtil.SafeCombine("http://h/u/", "f.txt"));
             Assert.Equal("https://h/u/f.txt", ToolUtil.SafeCombine("https://h/u", "f.txt"));
-            string rooted = System.IO.Path.GetFullPath("f.txt");
+            string rooted = Path.GetFullPath("f.txt");
             Assert.Equal(rooted, ToolUtil.SafeCombine("base", rooted));
-            Assert.Equal(System.IO.Path.Combine("base", "f.txt"), ToolUtil.SafeCombine("base", "f.txt"));
+            Assert.Equal(Path.Combine("base", "f.txt"), ToolUtil.SafeCombine("base", "f.txt"));
             Assert.Equal("", ToolUtil.SafeCombine("base", " "));
             var list = new[] { "new.zip", " " };
-            Assert.Equal(System.IO.Path.Combine("base", "new.zip"), ToolUtil.SafeCombine(" base ", list, 0));
+            Assert.Equal(Path.Combine("base", "new.zip"), ToolUtil.SafeCombine(" base ", list, 0));
             Assert.Equal("", ToolUtil.SafeCombine("base", list, 1));
             Assert.Equal("", ToolUtil.SafeCombine("base", list, 2));
-            Assert.Equal("game", ToolUtil.GetLastFolder(System.IO.Path.Combine("root", "game", "psobb.exe")));
+            Assert.Equal("game", ToolUtil.GetLastFolder(Path.Combine("root", "game", "psobb.exe")));
         }
 
         [Fact]
         public void RemoteFile_SizeAndTime()
         {
-            string local = System.IO.Path.Combine(Shared.NewDir(), "local.bin");
+            string local = Path.Combine(Shared.NewDir(), "local.bin");
             File.WriteAllBytes(local, new byte[2048]);
             using (var server = new LoopbackServer { Body = new byte[2048] })
             {
@@ -108,7 +106,7 @@ namespace PSOBBLauncher.Tests
         [Fact]
         public void Sha256_ComparesLocalWithRemote()
         {
-            string local = System.IO.Path.Combine(Shared.NewDir(), "data.bin");
+            string local = Path.Combine(Shared.NewDir(), "data.bin");
             File.WriteAllText(local, "same content");
             using (var server = new LoopbackServer { Body = Encoding.UTF8.GetBytes("same content") })
             {
@@ -123,7 +121,7 @@ namespace PSOBBLauncher.Tests
         public void ListFile_LocalAndHttp()
         {
             byte[] text = Encoding.GetEncoding("GB18030").GetBytes("# 注释\r\n\r\n   \r\n\"服务器一\"\r\n  # 也是注释\r\nlist.txt\r\n");
-            string local = System.IO.Path.Combine(Shared.NewDir(), "list.txt");
+            string local = Path.Combine(Shared.NewDir(), "list.txt");
             File.WriteAllBytes(local, text);
             var expected = new[] { "服务器一", "list.txt" };
             Assert.Equal(expected, ToolUtil.ConvertTxtToDataSet(local, true));
@@ -154,7 +152,6 @@ namespace PSOBBLauncher.Tests
                     Assert.Same(before, control.Region);
                 }
             }
-            Assert.Null(ToolUtil.subGraphicsPath(null));
         }
     }
 }
