@@ -396,7 +396,7 @@ namespace PSOBBLauncher
                 };
                 psi.EnvironmentVariables[EnvUser] = account;
                 psi.EnvironmentVariables[EnvPass] = password ?? string.Empty;
-                Process.Start(psi);
+                Process.Start(psi)?.Dispose();
                 WriteLog.Log("多开", "已启动账号 " + account + " 的游戏实例（凭据经环境变量传递）");
                 return true;
             }

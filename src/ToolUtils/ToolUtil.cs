@@ -134,7 +134,7 @@ namespace ToolUtils {
 
                     byte[] valueData = Encoding.Unicode.GetBytes(value);
 
-                    RegSetValueEx(registryKey, name, 0, valueKind, valueData, (uint)valueData.Length);
+                    result = RegSetValueEx(registryKey, name, 0, valueKind, valueData, (uint)valueData.Length);
 
                     RegEnableReflectionKey(registryKey);
 
@@ -341,32 +341,30 @@ namespace ToolUtils {
                     if (filepath.StartsWith("http://", StringComparison.OrdinalIgnoreCase) ||
                         filepath.StartsWith("https://", StringComparison.OrdinalIgnoreCase)) {
                         // 处理网络路径
-                        WebClient client = new WebClient();
-                        Stream stream = client.OpenRead(filepath);
-                        StreamReader reader = new StreamReader(stream, Encoding.GetEncoding("GB18030"), true);
-                        string strvalue;
-                        while ((strvalue = reader.ReadLine()) != null) {
-                            if (!string.IsNullOrWhiteSpace(strvalue) && !strvalue.TrimStart().StartsWith("#")) {
-                                string setdata = strvalue.Replace("\"", "");
-                                servers.Add(setdata); // 返回值是子级文件列表
+                        using (WebClient client = new WebClient())
+                        using (Stream stream = client.OpenRead(filepath))
+                        using (StreamReader reader = new StreamReader(stream, Encoding.GetEncoding("GB18030"), true)) {
+                            string strvalue;
+                            while ((strvalue = reader.ReadLine()) != null) {
+                                if (!string.IsNullOrWhiteSpace(strvalue) && !strvalue.TrimStart().StartsWith("#")) {
+                                    string setdata = strvalue.Replace("\"", "");
+                                    servers.Add(setdata); // 返回值是子级文件列表
+                                }
                             }
                         }
-                        reader.Close();
-                        stream.Close();
                     }
                     else if (File.Exists(filepath)) {
                         // 处理本地路径
-                        FileStream fs = new FileStream(filepath, FileMode.Open, FileAccess.Read);
-                        StreamReader reader = new StreamReader(fs, Encoding.GetEncoding("GB18030"), true);
-                        string strvalue;
-                        while ((strvalue = reader.ReadLine()) != null) {
-                            if (!string.IsNullOrWhiteSpace(strvalue) && !strvalue.TrimStart().StartsWith("#")) {
-                                string setdata = strvalue.Replace("\"", "");
-                                servers.Add(setdata); // 返回值是子级文件列表
+                        using (FileStream fs = new FileStream(filepath, FileMode.Open, FileAccess.Read))
+                        using (StreamReader reader = new StreamReader(fs, Encoding.GetEncoding("GB18030"), true)) {
+                            string strvalue;
+                            while ((strvalue = reader.ReadLine()) != null) {
+                                if (!string.IsNullOrWhiteSpace(strvalue) && !strvalue.TrimStart().StartsWith("#")) {
+                                    string setdata = strvalue.Replace("\"", "");
+                                    servers.Add(setdata); // 返回值是子级文件列表
+                                }
                             }
                         }
-                        reader.Close();
-                        fs.Close();
                     }
                     else {
                         // 路径无效或文件不存在
@@ -457,9 +455,11 @@ namespace ToolUtils {
             public static void Check_Reg()
             {
                 //创建注册表
-                if (Microsoft.Win32.Registry.CurrentUser.OpenSubKey(ToolUtil.PSOBBRegpath, true) == null){
-                    Microsoft.Win32.Registry.CurrentUser.CreateSubKey(ToolUtil.PSOBBRegpath);
+                Microsoft.Win32.RegistryKey regKey = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(ToolUtil.PSOBBRegpath, true);
+                if (regKey == null){
+                    regKey = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(ToolUtil.PSOBBRegpath);
                 }
+                regKey.Close();
                 //不存在：账户-自动登录
                 if (ToolUtil.GetRegistryValue(ToolUtil.PSOBBRegpath, ToolUtil.ACCOUNT_Regkey) == null)
                 {
@@ -781,7 +781,9 @@ namespace ToolUtils {
             public static string ReplaceDomainWithIP(string url, string ip) {
                 Uri uri = new Uri(url);
                 string host = uri.Host;
-                string newUrl = url.Replace(host, ip);
+                // 只替换 "://" 之后的主机部分（不区分大小写），路径中的同名文字不变
+                int index = url.IndexOf(host, url.IndexOf("://") + 3, StringComparison.OrdinalIgnoreCase);
+                string newUrl = url.Remove(index, host.Length).Insert(index, ip);
                 return newUrl;
             }
 
