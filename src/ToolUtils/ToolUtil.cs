@@ -508,12 +508,12 @@ namespace ToolUtils {
                 // 不存在，过去遗留的扩展0，弃用
                 if (ToolUtil.GetRegistryValue(ToolUtil.PSOBBRegpath, ToolUtil.EXT0_Regkey) == null)
                 {
-                    Microsoft.Win32.Registry.SetValue(ToolUtil.MAINRegpath + ToolUtil.PSOBBRegpath, ToolUtil.EXT0_Regkey, (int)0x02, Microsoft.Win32.RegistryValueKind.DWord);
+                    Microsoft.Win32.Registry.SetValue(ToolUtil.MAINRegpath + ToolUtil.PSOBBRegpath, ToolUtil.EXT0_Regkey, 0x02, Microsoft.Win32.RegistryValueKind.DWord);
                 }
                 // 不存在，读取-后台声音
                 if (ToolUtil.GetRegistryValue(ToolUtil.PSOBBRegpath, ToolUtil.FOCUS_SOUND_Regkey) == null)
                 {
-                    Microsoft.Win32.Registry.SetValue(ToolUtil.MAINRegpath + ToolUtil.PSOBBRegpath, ToolUtil.FOCUS_SOUND_Regkey, (int)0x00, Microsoft.Win32.RegistryValueKind.DWord);
+                    Microsoft.Win32.Registry.SetValue(ToolUtil.MAINRegpath + ToolUtil.PSOBBRegpath, ToolUtil.FOCUS_SOUND_Regkey, 0x00, Microsoft.Win32.RegistryValueKind.DWord);
                 }
                 // 不存在，读取游戏-字体
                 if (ToolUtil.GetRegistryValue(ToolUtil.PSOBBRegpath, ToolUtil.FONT_JPN_Regkey) == null)
@@ -543,7 +543,7 @@ namespace ToolUtils {
                 // 不存在，过去遗留的界面位置
                 if (ToolUtil.GetRegistryValue(ToolUtil.PSOBBRegpath, ToolUtil.INSTALL_Regkey) == null)
                 {
-                    Microsoft.Win32.Registry.SetValue(ToolUtil.MAINRegpath + ToolUtil.PSOBBRegpath, ToolUtil.INSTALL_Regkey, (int)0x01, Microsoft.Win32.RegistryValueKind.DWord);
+                    Microsoft.Win32.Registry.SetValue(ToolUtil.MAINRegpath + ToolUtil.PSOBBRegpath, ToolUtil.INSTALL_Regkey, 0x01, Microsoft.Win32.RegistryValueKind.DWord);
                 }
                 // 不存在，游戏-非VIP
                 if (ToolUtil.GetRegistryValue(ToolUtil.PSOBBRegpath, ToolUtil.OldCheck_Regkey) == null)
