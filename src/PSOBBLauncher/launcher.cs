@@ -46,14 +46,13 @@ namespace PSOBBLauncher
             byte[] enc = string.IsNullOrEmpty(plaintextPassword)
                 ? new byte[] { }
                 : EncryptPassword(plaintextPassword, account);
-            Registry.SetValue(@"HKEY_CURRENT_USER\Software\SonicTeam\PSOBB",
+            Registry.SetValue(@"HKEY_CURRENT_USER\" + RegPath,
                 PasswordRegkey, enc, RegistryValueKind.Binary);
         }
 
         static byte[] MakeKey(string account)
         {
-            string a = (account ?? string.Empty).Replace(" ", string.Empty);
-            return PadTo48(a);
+            return PadTo48((account ?? string.Empty).Replace(" ", string.Empty));
         }
 
         static byte[] PadTo48(string s)
