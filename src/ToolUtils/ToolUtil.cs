@@ -783,8 +783,7 @@ namespace ToolUtils {
                 string host = uri.Host;
                 // 只替换 "://" 之后的主机部分（不区分大小写），路径中的同名文字不变
                 int index = url.IndexOf(host, url.IndexOf("://") + 3, StringComparison.OrdinalIgnoreCase);
-                string newUrl = url.Remove(index, host.Length).Insert(index, ip);
-                return newUrl;
+                return url.Remove(index, host.Length).Insert(index, ip);
             }
 
             /// <summary>
